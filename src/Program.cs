@@ -214,7 +214,7 @@ namespace VelteNo
                     channel.Flush();
                     FileStream channelStream = (FileStream)channel.BaseStream;
                     string jarfile = "grc.jar";
-                    string build_command = "-jar \"" + jarfile + "\" -T F -U I -N \"" + StripQuotes(FileLanguage[sVar]) + "\" -Z \"" + StripQuotes(FileCode[sVar]) + "\"  -B C30 -R \"" + channelStream.Name + "\" -F B -O \"" + build + "\\" + LanguageExe[sVar] + ".BIN \" -X \"" + StripQuotes(FileLanguage[sVar]) + "_" + StripQuotes(FileCode[sVar]) + "\"";
+                    string build_command = "-jar \"" + jarfile + "\" -T F -U I -N \"" + StripQuotes(FileLanguage[sVar]) + "\" -Z \"" + StripQuotes(FileCode[sVar]) + "\"  -B C30 -R \"" + channelStream.Name + "\" -F B -O \"" + build + "\\" + LanguageExe[sVar] + ".BIN\" -X \"" + StripQuotes(FileLanguage[sVar]) + "_" + StripQuotes(FileCode[sVar]) + "\"";
                     Console.WriteLine(build_command);
                     Console.WriteLine("Generating " + LanguageExe[sVar]);
                     // The text file is closed before java starts, so the converter reads the
@@ -267,9 +267,9 @@ namespace VelteNo
                 // Move BIN files to dist // 
                 /////////////////////////////
 
-                var BIN_files = Directory.GetFiles(build, "*.bin");
-                // The "*.bin" pattern also matches the converter's ".BIN" outputs, because Windows
-                // file matching ignores case.
+                var BIN_files = Directory.GetFiles(build, "*.BIN");
+                // The "*.BIN" pattern matches the converter's outputs, also where names are matched
+                // with their case.
                 for (int i = 0; i < BIN_files.Length; i++)
                 {
                     File.Move(BIN_files[i], Path.Combine(dist, Path.GetFileName(BIN_files[i])));
