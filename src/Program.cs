@@ -231,6 +231,7 @@ namespace VelteNo
                     {
                     }
                     while (!p.HasExited);
+                    p.Close();
                     // Reads the C arrays that the converter wrote into the build folder and writes
                     // one HTML cell per array to exe_.txt.
                     CToText(build + "\\" + LanguageExe[sVar] + ".C", build + "\\" + LanguageExe[sVar] + "_.txt");
