@@ -98,8 +98,7 @@ namespace VelteNo
                     }
                     int finish = input.IndexOf('}') - 1;
                     string str = input.Substring(start, finish - start);
-                    List<string> keyList = new List<string>(str.Split(','));
-                    foreach (string key in keyList)
+                    foreach (string key in str.Split(','))
                     {
                         // Each element is parsed from the hex digits after 'x'. For example,
                         // "0x0041" gives 'A'. Zero elements act as terminators and are skipped.
@@ -107,7 +106,7 @@ namespace VelteNo
                         UInt16 unicode = Convert.ToUInt16(HEX, 16);
                         if (unicode != 0)
                         {
-                            char keyChar = (char)(unicode);
+                            char keyChar = (char)unicode;
                             sb.Append(keyChar);
                         }
                     }
