@@ -173,9 +173,9 @@ namespace VelteNo
                             LanguageExe.Add(tokens[1]);
                             FileLanguage.Add(tokens[2]);
                             FileCode.Add(tokens[3]);
-                            string new_cFile = build + "\\" + tokens[1] + ".txt";
-                            Console.WriteLine("Open " + new_cFile);
-                            generatedList.Add(new StreamWriter(new_cFile, false, Encoding.Unicode));
+                            string new_txtFile = build + "\\" + tokens[1] + ".txt";
+                            Console.WriteLine("Open " + new_txtFile);
+                            generatedList.Add(new StreamWriter(new_txtFile, false, Encoding.Unicode));
                             // The header row is rewritten so that each language file gets its
                             // display name tagged "// Language".
                             sNew.Add("\"\t" + tokens[0].Trim() + "\t// Language\t");
